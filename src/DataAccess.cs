@@ -114,13 +114,12 @@ namespace IxviLin
                 pstrQuery = Regex.Replace(pstrQuery, "Now\\(\\)", "GetDate()", RegexOptions.IgnoreCase);
             }
             bool lblnFinished = false;
-            int intPos = 0;
+            int intPos = -1;
             String lstrPotentialDate;
             DateTime ldateParsed;
             int intSecondPos;
             while (!lblnFinished)
             {
-                // The search starts at intPos + 1, so a '#' at position 0 is never found.
                 intPos = pstrQuery.IndexOf('#', intPos + 1);
                 if (intPos == -1)
                 {
