@@ -148,7 +148,7 @@ namespace IxviLin
 
         public static String[] GetWindowsDateFormats()
         {
-            string[] strArray = { "M/d/yyyy", "M/d/yy", "MM/dd/yy", "MM/dd/yyyy", "yy/MM/dd", "dd/mm/yyyy", "yyyy-MM-dd", "dd-MMM-yy", "dd-mm-yyyy" };
+            string[] strArray = { "M/d/yyyy", "M/d/yy", "MM/dd/yy", "MM/dd/yyyy", "yy/MM/dd", "dd/MM/yyyy", "yyyy-MM-dd", "dd-MMM-yy", "dd-MM-yyyy" };
             return strArray;
         }
     }

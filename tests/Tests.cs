@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Microsoft.Win32;
 using Xunit;
 
@@ -92,6 +93,13 @@ namespace IxviLin.Tests
             Assert.Equal(
                 "'01 March 2024' AND X = 1 AND Y = 0 AND D < GetDate() AND E < '02 March 2024' AND C = '#abc#' AND DateDiff(day, A, B)",
                 query);
+        }
+
+        [Fact]
+        public void GetWindowsDateFormatsParseDayMonthYear()
+        {
+            Assert.Equal(new DateTime(2024, 3, 13), DateTime.ParseExact("13/03/2024", DataAccess.GetWindowsDateFormats(), CultureInfo.InvariantCulture, DateTimeStyles.None));
+            Assert.Equal(new DateTime(2024, 3, 13), DateTime.ParseExact("13-03-2024", DataAccess.GetWindowsDateFormats(), CultureInfo.InvariantCulture, DateTimeStyles.None));
         }
     }
 }
