@@ -46,10 +46,14 @@ namespace IxviLin
                 // Only the exact string "1" turns on integrated security.
                 bool windowsAuthentication = Key.GetValue("WindowsAuthentication").ToString() == "1" ? true : false;
                 Program.ConnectionString = (ConstructConnectionString(ServerName, DatabaseName, username, password, windowsAuthentication));
+                Key.Close();
                 return ServerName + "\\" + DatabaseName;
             }
             else
+            {
+                Key?.Close();
                 return null;
+            }
         }
 
         /// <summary>
