@@ -100,9 +100,9 @@ namespace IxviLin
 
         private static String ReplaceAccessBooleansWithSQLServerBoolean(String pstrQuery)
         {
-            // This is a plain, case-sensitive replacement, so it also changes "TRUE" and "FALSE"
-            // inside identifiers or string literals.
-            return pstrQuery.Replace("TRUE", "1").Replace("FALSE", "0");
+            // A case-sensitive replacement of the whole words "TRUE" and "FALSE"; string literals
+            // and identifiers that contain them are left as they are.
+            return Regex.Replace(pstrQuery, "'[^']*'|\\bTRUE\\b|\\bFALSE\\b", m => m.Value == "TRUE" ? "1" : m.Value == "FALSE" ? "0" : m.Value);
         }
 
         private static String ReplaceAccessDateDiffWithSQLServerDateDiff(String pstrQuery)
