@@ -41,11 +41,11 @@ namespace IxviLin
                 {
                     // The stored password is hex-encoded and is only decoded when it is non-empty.
                     if (!string.IsNullOrEmpty(Key.GetValue("Password").ToString()))
-                        password = HexConverter.ConvertHexToString((string)Key.GetValue("Password").ToString());
+                        password = HexConverter.ConvertHexToString(Key.GetValue("Password").ToString());
                 }
                 // Only the exact string "1" turns on integrated security.
-                bool windowsAuthentication = Key.GetValue("WindowsAuthentication").ToString() == "1" ? true : false;
-                Program.ConnectionString = (ConstructConnectionString(ServerName, DatabaseName, username, password, windowsAuthentication));
+                bool windowsAuthentication = Key.GetValue("WindowsAuthentication").ToString() == "1";
+                Program.ConnectionString = ConstructConnectionString(ServerName, DatabaseName, username, password, windowsAuthentication);
                 Key.Close();
                 return ServerName + "\\" + DatabaseName;
             }

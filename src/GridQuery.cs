@@ -59,7 +59,7 @@ namespace IxviLin
             // The month name is spelled out so that parsing does not depend on the day/month order
             // of the current culture. For 202403 the string is "1 March 2024". The result is also
             // stored globally in Program.CurrentDate.
-            Program.CurrentDate = Convert.ToDateTime(string.Format("1 {0} {1}", strMonth, billingmonth / 100).ToString());
+            Program.CurrentDate = Convert.ToDateTime(string.Format("1 {0} {1}", strMonth, billingmonth / 100));
 
 
             // The booking window covers the whole month. For March 2024, {1} is "01 March 2024"
