@@ -26,7 +26,6 @@ namespace IxviLin
             List<string> regNames = Key != null ? new List<string>(Key.GetValueNames()) : new List<string>();
             if (Key != null && Key.ValueCount > 0)
             {
-                IxviLin.Properties.Settings Settings = new IxviLin.Properties.Settings();
                 // "Server", "Database" and "WindowsAuthentication" are not checked before use; if
                 // any of them is missing, ToString on null throws.
                 string ServerName = Key.GetValue("Server").ToString();
