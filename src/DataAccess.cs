@@ -151,8 +151,7 @@ namespace IxviLin
 
         public static String[] GetWindowsDateFormats()
         {
-            string[] strArray = { "M/d/yyyy", "M/d/yy", "MM/dd/yy", "MM/dd/yyyy", "yy/MM/dd", "dd/MM/yyyy", "yyyy-MM-dd", "dd-MMM-yy", "dd-MM-yyyy" };
-            return strArray;
+            return new[] { "M/d/yyyy", "M/d/yy", "MM/dd/yy", "MM/dd/yyyy", "yy/MM/dd", "dd/MM/yyyy", "yyyy-MM-dd", "dd-MMM-yy", "dd-MM-yyyy" };
         }
     }
 }
