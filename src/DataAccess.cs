@@ -83,7 +83,7 @@ namespace IxviLin
             return ReplaceAccessDateDiffWithSQLServerDateDiff(ReplaceAccessDatesWithSQLServerDates(ReplaceAccessBooleansWithSQLServerBoolean(pstrQuery)));
         }
 
-        private static string ReplaceIFFWithCase(string strReturnValue)
+        private static string ReplaceIIFWithCase(string strReturnValue)
         {
 
             // The test looks for "IFF", but the substring that gets replaced is located by "IIF".
